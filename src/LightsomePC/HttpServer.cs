@@ -622,7 +622,7 @@ namespace LightsomePC
                         // only matches when it follows a line break in the raw body.
                         if (RecvData2[0] != "\n\"deviceDateTime\"")
                         {
-                            sRecvData3 += tRecvData;
+                            sRecvData3 += (sRecvData3 == null ? "" : ",") + tRecvData;
                         }
                     }
 

@@ -45,6 +45,11 @@ namespace LightsomePC
             {
                 return;
             }
+            // 出力レベルより詳細なメッセージは書き込まない
+            if (outLevel > ToolLogLevel)
+            {
+                return;
+            }
             try
             {
                 dtNow = DateTime.Now;
