@@ -27,12 +27,12 @@ namespace LightsomePC.Tests
         public readonly Form Form;
 
         /// <summary>テスト用の設定ファイル（元に戻すのは RestoreIni）</summary>
-        public static void WriteIni(string imageFolder, int timeOut = 3000, int retry = 20, string logSaveMonth = "3")
+        public static void WriteIni(string imageFolder, int timeOut = 3000, int retry = 20)
         {
             File.WriteAllText(IniPath, string.Format(
-                "[Mode]\nLogSaveMonth={0}\n[Folder]\nImageSaveFolder={1}\n[Communicate]\nUDP_THREAD_PROC_PORT={2}\n" +
-                "UDP_COMMAND_PROC_PORT=53651\nUDP_REMOTE_PORT={3}\nUDP_RECV_TIMEOUT={4}\nUDP_RECV_TIMEOUT_RETRY={5}\nHTTP_PORT_NO={6}\n",
-                logSaveMonth, imageFolder, WatchPort, ScannerPort, timeOut, retry, HttpPort));
+                "[Mode]\nLogSaveMonth=3\n[Folder]\nImageSaveFolder={0}\n[Communicate]\nUDP_THREAD_PROC_PORT={1}\n" +
+                "UDP_COMMAND_PROC_PORT=53651\nUDP_REMOTE_PORT={2}\nUDP_RECV_TIMEOUT={3}\nUDP_RECV_TIMEOUT_RETRY={4}\nHTTP_PORT_NO={5}\n",
+                imageFolder, WatchPort, ScannerPort, timeOut, retry, HttpPort));
         }
 
         public static void RestoreIni()
