@@ -69,15 +69,17 @@ namespace LightsomePC
         {
             string strFilePath = GetSettingPath(); // ファイル名を設定
 
-            FileStream fs = new FileStream(strFilePath,
+            object obj;
+            using (FileStream fs = new FileStream(strFilePath,
                                            FileMode.Open,
-                                           FileAccess.Read);
+                                           FileAccess.Read))
+            {
+                XmlSerializer xs = new XmlSerializer(typeof(AppPropSave));//serializerオブジェクトを作成
 
-            XmlSerializer xs = new XmlSerializer(typeof(AppPropSave));//serializerオブジェクトを作成
+                obj = xs.Deserialize(fs); // XMLファイルから再構成する
 
-            object obj = xs.Deserialize(fs); // XMLファイルから再構成する
-
-            fs.Close();
+                fs.Close();
+            }
 
             Instance = (AppPropSave)obj; // 復元したオブジェクトのインスタンスを取得
         }
@@ -96,17 +98,18 @@ namespace LightsomePC
             string strFilePath = GetSettingPath();
 
             // ファイルストリームを作成する
-            FileStream fs = new FileStream(strFilePath,
+            using (FileStream fs = new FileStream(strFilePath,
                                                 FileMode.Create,
-                                                FileAccess.Write);
+                                                FileAccess.Write))
+            {
+                // serializerオブジェクトを作成する
+                XmlSerializer xs = new XmlSerializer(typeof(AppPropSave));
 
-            // serializerオブジェクトを作成する
-            XmlSerializer xs = new XmlSerializer(typeof(AppPropSave));
+                // XMLファイルに書き出す
+                xs.Serialize(fs, Instance);
 
-            // XMLファイルに書き出す
-            xs.Serialize(fs, Instance);
-
-            fs.Close();
+                fs.Close();
+            }
         }
 
         //========================================================================

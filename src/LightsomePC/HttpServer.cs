@@ -153,8 +153,8 @@ namespace LightsomePC
             // Add throws before the listener starts.
             listener.Prefixes.Add(strURL);
             listener.Start();
-            // Only one pending accept exists at a time; HttpOnRequest re-arms it, so a request
-            // that ends before re-arming stops all further serving.
+            // Only one pending accept exists at a time; HttpOnRequest re-arms it after each
+            // request, also after a request that failed.
             listener.BeginGetContext(new AsyncCallback(HttpOnRequest), listener);
         }//HttpStart
 
@@ -215,6 +215,7 @@ namespace LightsomePC
         {        
             string request_URL = null;
             string state = null;
+            bool blRecvErr = false;
 
             HttpListenerContext ctx = null;
             HttpListenerResponse res = null;
@@ -242,19 +243,27 @@ namespace LightsomePC
                     try
                     {
                         // Receive and save errors are raised as events inside RecvFileWrite, so
-                        // here they are swallowed and the scanner still gets a 201 reply.
+                        // here they only turn the scanner's reply into a 500.
                         RecvFileWrite(ctx);
                     }
                     catch
                     {
-                        // 何もしない
+                        blRecvErr = true;
                     }
                     
                     try
                     {
                         // The name argument is not used by SendFileRecvEnd; the reply body is
                         // always empty.
-                        SendFileRecvEnd(ctx, "test");
+                        if (blRecvErr)
+                        {
+                            // 受信・書込みエラーをスキャナに返す
+                            SendResponse(ctx, 500, "Internal Server Error", false, null);
+                        }
+                        else
+                        {
+                            SendFileRecvEnd(ctx, "test");
+                        }
                     }
                     catch
                     {
@@ -327,6 +336,18 @@ namespace LightsomePC
                     // 何もしない
                 }
                 
+                // 次の受付処理（エラーでも受付を続ける）
+                try
+                {
+                    if (listener.IsListening)
+                    {
+                        listener.BeginGetContext(new AsyncCallback(HttpOnRequest), listener);
+                    }
+                }
+                catch
+                {
+                    // 何もしない
+                }
             }finally
             {
                 //ストリームを閉じる
@@ -439,15 +460,15 @@ namespace LightsomePC
                 }
 
                 ////ファイル書き込み処理
-                using (FileStream fs = new FileStream(header, FileMode.Create, FileAccess.Write))
+                using (FileStream fs = new FileStream(header, FileMode.Create, FileAccess.ReadWrite))
                 {
                     while (true)
                     {
                         //読み込んだバイト数を取得
                         try
                         {
-                            // Everything after the 11 header lines, including any closing
-                            // multipart boundary, is written into the file unchanged.
+                            // Everything after the 11 header lines is written into the file; the
+                            // closing multipart boundary is cut off after the loop.
                             readSize = reader.Read(buffer, 0, 2048);
                         }
                         catch(Exception e)
@@ -462,6 +483,16 @@ namespace LightsomePC
                         }
 
                         fs.Write(buffer, 0, readSize);
+                    }
+                    // 終端のバウンダリ（"\r\n" + 1行目 + "--"）以降はファイルに含めない
+                    string strClose = "\r\n" + RecvData[0].Replace("\r", "").Replace("\n", "").Replace("\0", "") + "--";
+                    byte[] tail = new byte[Math.Min(fs.Length, strClose.Length + 2)];
+                    fs.Seek(-tail.Length, SeekOrigin.End);
+                    fs.Read(tail, 0, tail.Length);
+                    int iClosePos = Encoding.ASCII.GetString(tail).LastIndexOf(strClose, StringComparison.Ordinal);
+                    if (iClosePos >= 0)
+                    {
+                        fs.SetLength(fs.Length - tail.Length + iClosePos);
                     }
                     fs.Flush();
                 }

@@ -32,14 +32,14 @@ namespace LightsomePC
             Directory.CreateDirectory(strLogPath);
             ToolLog.InitToolLog(strLogPath, tlSet.LogOutputLevel, DateTime.Now);
             // 保持月数より古いログの削除
-            ToolLog.DeleteLogFile(strLogPath, String.Format("{0:yyyyMM}", DateTime.Now.AddMonths(-tlSet.LogDuration)), null);
+            ToolLog.DeleteLogFile(strLogPath, String.Format("{0:yyyyMM}", DateTime.Now.AddMonths(-tlSet.LogDuration)), out strConMessage);
 
-            // 前回の入力値の読込み（初回はファイルがないので初期値のまま）
+            // 前回の入力値の読込み（初回や読めないファイルは初期値のまま）
             try
             {
                 AppPropSave.LoadFromXmlFile();
             }
-            catch (IOException)
+            catch (Exception)
             {
                 // 何もしない
             }

@@ -127,7 +127,8 @@ namespace LightsomePC {
 						strRcvData = encoding.GetString(ByteRcvData);
 
 						// 終了要求
-						if ((ByteRcvData[2] == 0x84) &&
+						if ((ByteRcvData.Length > 5) &&
+							(ByteRcvData[2] == 0x84) &&
 							(ByteRcvData[5] == 0x00) &&
 							strRcvData.IndexOf( cstrProvider) >= 0 && 
 							strRcvData.IndexOf( cstrPlotcol) >= 0 && 
@@ -137,7 +138,8 @@ namespace LightsomePC {
 							return;
 
 						// IPスキャン要求がきたら、情報を返します 
-						} else if ((ByteRcvData[2] == 0x00) &&
+						} else if ((ByteRcvData.Length > 5) &&
+								   (ByteRcvData[2] == 0x00) &&
 								   (ByteRcvData[5] == 0x01) &&
 								   strRcvData.IndexOf( cstrService) >= 0 && 
 								   strRcvData.IndexOf( cstrPlotcol) >= 0 && 

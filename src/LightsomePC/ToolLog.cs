@@ -83,9 +83,7 @@ namespace LightsomePC
             // 出力フォルダの確認
             if (!Directory.Exists(iniLogPath))
             {
-                // The format has one placeholder, so the first argument (the item label) appears
-                // in the message and the path does not.
-                wkStr = String.Format("指定フォルダが存在しません。({0})", "ツールログファイル出力フォルダ", iniLogPath);
+                wkStr = String.Format("指定フォルダが存在しません。({0}:{1})", "ツールログファイル出力フォルダ", iniLogPath);
                 throw new Exception(wkStr);
             }
             // 月毎のフォルダの確認
@@ -120,7 +118,7 @@ namespace LightsomePC
         /// <param name="DelToolLogPath">ツールログの出力フォルダ</param>
         /// <param name="strYearMonth">基準年月</param>
         /// <param name="strOutMessage">メッセージ出力</param>
-        public static void DeleteLogFile(string DelToolLogPath, string strYearMonth, string strOutMessage)
+        public static void DeleteLogFile(string DelToolLogPath, string strYearMonth, out string strOutMessage)
         {
             string                      strFullPath;                        // 今参照しているフォルダ
             string                      strDirName;                         // 今参照しているフォルダのディレクトリ名
@@ -128,6 +126,7 @@ namespace LightsomePC
             int                         iCountTargetFile;                   // 削除対象ファイル数
             string[] strDirs = new string[0];
 
+            strOutMessage = null;
             try
             {
                 strDirs = System.IO.Directory.GetDirectories(DelToolLogPath);

@@ -35,13 +35,13 @@ namespace LightsomePC.Tests
             }
         }
 
-        /// <summary>スキャンデータ: ヘッダ 11 行（6 行目がファイル名）と本体</summary>
+        /// <summary>スキャンデータ: ヘッダ 11 行（6 行目がファイル名）、本体と終端のバウンダリ</summary>
         private static void PostFile(string url, string name, string data)
         {
             string[] header = { "--b", "Content-Disposition: form-data", "Content-Type: image/tiff", "h4", "h5", name, "h7", "h8", "h9", "h10", "" };
             using (WebClient web = new WebClient())
             {
-                web.UploadData(url, Encoding.UTF8.GetBytes(string.Join("\r\n", header) + "\r\n" + data));
+                web.UploadData(url, Encoding.UTF8.GetBytes(string.Join("\r\n", header) + "\r\n" + data + "\r\n--b--\r\n"));
             }
         }
 
@@ -96,7 +96,8 @@ namespace LightsomePC.Tests
                 Post(TestProgram.SettingUrl + "/activations", "{\"event\": \"end\", \"result\": 1}");
                 program.WaitStatus("スキャナでエラーが発生");
 
-                PostFile(TestProgram.SettingUrl + "/imported", @"..\" + escaped, "X");
+                WebException refused = Assert.Throws<WebException>(() => PostFile(TestProgram.SettingUrl + "/imported", @"..\" + escaped, "X"));
+                Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)refused.Response).StatusCode);
                 program.WaitStatus("ファイル書込みに失敗");
                 Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), escaped)));
 

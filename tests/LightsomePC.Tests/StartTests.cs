@@ -81,6 +81,9 @@ namespace LightsomePC.Tests
         public void ScannerIp_IsThereAgainAfterTheWindowClosed()
         {
             string ip = "127.0.0." + new Random().Next(2, 255);
+            string saved = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RALVIRIX", "OneTouchScan", "OneTouchScanApp.config");
+            Directory.CreateDirectory(Path.GetDirectoryName(saved));
+            File.WriteAllText(saved, "<AppPropSave><txt_IP");
             TestProgram.WriteIni("/tmp");
 
             using (TestProgram program = new TestProgram())
