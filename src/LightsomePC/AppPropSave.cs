@@ -77,8 +77,6 @@ namespace LightsomePC
                 XmlSerializer xs = new XmlSerializer(typeof(AppPropSave));//serializerオブジェクトを作成
 
                 obj = xs.Deserialize(fs); // XMLファイルから再構成する
-
-                fs.Close();
             }
 
             Instance = (AppPropSave)obj; // 復元したオブジェクトのインスタンスを取得
@@ -107,8 +105,6 @@ namespace LightsomePC
 
                 // XMLファイルに書き出す
                 xs.Serialize(fs, Instance);
-
-                fs.Close();
             }
         }
 
