@@ -22,14 +22,14 @@ namespace LightsomePC
         /// </summary>
         public ScanTemplate()
         {
-            sides = "ONE_SIDED";
-            feed = "0";
-            documentType = "MONO_TEXT";
-            resolution = "200";
+            sides = VALUE_SIDES_ONE_SIDED;
+            feed = VALUE_FEED_0;
+            documentType = VALUE_DOCUMENT_TYPE_MONO_TEXT;
+            resolution = VALUE_RESOLUTION_200;
             autoDensity = VALUE_AUTO_DENSITY_TRUE;
-            density = "DEFAULT";
-            size = "AUTO";
-            fileType = "MULTI_PDF";
+            density = VALUE_DENSITY_DEFAULT;
+            size = VALUE_SIZE_AUTO;
+            fileType = VALUE_FILE_TYPE_MULTI_PDF;
             waitNextDocument = VALUE_WAIT_NEXT_DOCUMENT_FALSE;
         }
 
