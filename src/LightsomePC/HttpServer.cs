@@ -510,7 +510,7 @@ namespace LightsomePC
         /// <summary>
         ///  スキャナへのデータ送信処理
         /// </summary>
-        private void SetSendData(HttpListenerContext res)
+        private void SetSendData(HttpListenerContext ctx)
         {
             byte [] buffer = null;
             string sDescription = null;
@@ -523,10 +523,10 @@ namespace LightsomePC
 
                 // Reuses the response's current status description, which matches the listener's
                 // default code and not the 200 set next.
-                sDescription = res.Response.StatusDescription.ToString();
+                sDescription = ctx.Response.StatusDescription.ToString();
                 iCode = 200;
 
-                SendResponse(res, iCode, sDescription, false, buffer);
+                SendResponse(ctx, iCode, sDescription, false, buffer);
 
             }
             catch (Exception e)
