@@ -230,7 +230,6 @@ namespace LightsomePC
                 sr = null;
                 sw = null;
             
-                HttpListenerRequest req = ctx.Request;
                 res = ctx.Response;
 
                 // Routing compares RawUrl exactly, so a query string or differing case sends the
@@ -523,7 +522,7 @@ namespace LightsomePC
 
                 // Reuses the response's current status description, which matches the listener's
                 // default code and not the 200 set next.
-                sDescription = ctx.Response.StatusDescription.ToString();
+                sDescription = ctx.Response.StatusDescription;
                 iCode = 200;
 
                 SendResponse(ctx, iCode, sDescription, false, buffer);
@@ -546,16 +545,13 @@ namespace LightsomePC
             string sDescription = null;
             int iCode = 400;
 
-            HttpListenerRequest req = ctx.Request;
-            HttpListenerResponse res = ctx.Response;
-            
             try
             {
                 // 201 with an empty body acknowledges the upload.
                 iCode = 201;
                 buffer = System.Text.Encoding.UTF8.GetBytes(strBuffer);
 
-                sDescription = ctx.Response.StatusDescription.ToString();
+                sDescription = ctx.Response.StatusDescription;
 
                 SendResponse(ctx, iCode, sDescription, false, buffer);
             }
@@ -586,7 +582,6 @@ namespace LightsomePC
             HttpListenerRequest req = null;
 
             req = ctx.Request;
-            HttpListenerResponse res = ctx.Response;
             try
             {
 
@@ -668,7 +663,7 @@ namespace LightsomePC
                 // reported as a send error.
                 buffer = System.Text.Encoding.UTF8.GetBytes(sRecvData3);
 
-                sDescription = ctx.Response.StatusDescription.ToString();
+                sDescription = ctx.Response.StatusDescription;
 
                 SendResponse(ctx, iCode, sDescription, false, buffer);
 
