@@ -9,8 +9,8 @@ namespace LightsomePC {
 		// 定数定義
 		//-----------------------------------------------------
 		private const string cstrService = "_lsometoolmngr";       // サービス
-		private const string cstrPlotcol = "_udp";                 // プロトコル
-		private const string cstrLocate = "local";                 // ドメイン
+		private const string cstrProtocol = "_udp";                // プロトコル
+		private const string cstrDomain = "local";                 // ドメイン
 		private const string cstrProvider = "_lsomemfp";           // 機種 16ppm
 		private const string cstrSuccess = "register=SUCCESS";     // 登録成功
 
@@ -131,8 +131,8 @@ namespace LightsomePC {
 							(ByteRcvData[2] == 0x84) &&
 							(ByteRcvData[5] == 0x00) &&
 							strRcvData.IndexOf( cstrProvider) >= 0 && 
-							strRcvData.IndexOf( cstrPlotcol) >= 0 && 
-							strRcvData.IndexOf( cstrLocate) >= 0) {
+							strRcvData.IndexOf( cstrProtocol) >= 0 && 
+							strRcvData.IndexOf( cstrDomain) >= 0) {
 							// 終了要求を受けた場合は、終了する 
 							UDP_WATCH_RcvStopRep(this, System.EventArgs.Empty);
 							return;
@@ -142,8 +142,8 @@ namespace LightsomePC {
 								   (ByteRcvData[2] == 0x00) &&
 								   (ByteRcvData[5] == 0x01) &&
 								   strRcvData.IndexOf( cstrService) >= 0 && 
-								   strRcvData.IndexOf( cstrPlotcol) >= 0 && 
-								   strRcvData.IndexOf( cstrLocate) >= 0) {
+								   strRcvData.IndexOf( cstrProtocol) >= 0 && 
+								   strRcvData.IndexOf( cstrDomain) >= 0) {
 							// 17000-510 要求が短い周期で送られてくると画面が変更できない 
 							System.Windows.Forms.Application.DoEvents();
 
