@@ -128,22 +128,22 @@ namespace LightsomePC
         //========================================================================
         static private void CreateSettingFolder()
         {
-            string strOLDPath = "";
-            string strNEWPath = "";
+            string strParentPath = "";
+            string strSettingFolderPath = "";
 
             // フォルダの作成
-            strOLDPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "RALVIRIX");
+            strParentPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "RALVIRIX");
             // フォルダの存在確認
-            if (System.IO.Directory.Exists(strOLDPath) == false)
+            if (System.IO.Directory.Exists(strParentPath) == false)
             {
-                System.IO.Directory.CreateDirectory(strOLDPath);
+                System.IO.Directory.CreateDirectory(strParentPath);
             }
 
-            strNEWPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"RALVIRIX\OneTouchScan");
+            strSettingFolderPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"RALVIRIX\OneTouchScan");
             // フォルダの存在確認
-            if (System.IO.Directory.Exists(strNEWPath) == false)
+            if (System.IO.Directory.Exists(strSettingFolderPath) == false)
             {
-                System.IO.Directory.CreateDirectory(strNEWPath);
+                System.IO.Directory.CreateDirectory(strSettingFolderPath);
             }
         }
 
