@@ -27,7 +27,7 @@ namespace RemoteTranceObject
         {
             private string strThreadName = "";
             private int iThreadSts = 0;
-            private string strThreadMsgm = "";
+            private string strThreadMsg = "";
             /// <summary>
             /// スレッド名称
             /// </summary>
@@ -63,11 +63,11 @@ namespace RemoteTranceObject
             {
                 get
                 {
-                    return strThreadMsgm;
+                    return strThreadMsg;
                 }
                 set
                 {
-                    strThreadMsgm = value;
+                    strThreadMsg = value;
                 }
             }
 
@@ -81,7 +81,7 @@ namespace RemoteTranceObject
             {
                 strThreadName = inThread;
                 iThreadSts = iSts;
-                strThreadMsgm = inMessage;
+                strThreadMsg = inMessage;
             }
         }
         
