@@ -18,7 +18,7 @@ namespace LightsomePC.Tests
         public const int WatchPort = 53650;
         public const int ScannerPort = 53652;
         public const int HttpPort = 58180;
-        public const string SettingUrl = "http://127.0.0.1:58180/widgets/ac99df63";
+        public static readonly string SettingUrl = "http://127.0.0.1:" + HttpPort + "/widgets/ac99df63";
         public static readonly string ExeDir = Path.GetDirectoryName(typeof(FormMain).Assembly.Location);
         public static readonly string IniPath = Path.Combine(ExeDir, "OneTouchScan.ini");
         public static readonly string ShippedIni = File.ReadAllText(IniPath);
